@@ -17,7 +17,7 @@ namespace Revit
         private static readonly Autodesk.Revit.DB.Document Doc = DocumentManager.Instance.CurrentDBDocument;
         private static readonly UIApplication Uiapp = DocumentManager.Instance.CurrentUIApplication;
         private static readonly Autodesk.Revit.ApplicationServices.Application App = Uiapp.Application;
-        private static readonly Regex CleanExpression = new Regex("[][\\:{}|;<>?`~]");
+        private static readonly Regex CleanExpression = new Regex("[][\\\\:{}|;<>?`~]");
 
         private Sheets()
         {
@@ -121,7 +121,7 @@ namespace Revit
                     // and one success is enough.
                     var cvld = currentViewport.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER);
                     var vplp = newViewPort.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER);
-                    vplp.Set(cvld.AsElementId());
+                    vplp.Set(cvld.AsString());
                 }
                 catch (Exception e)
                 {
