@@ -43,30 +43,20 @@ namespace Autodesk.DesignScript.Geometry
 {
     public class Point
     {
-        private Point(double x, double y, double z)
+        internal Point(DB.XYZ position)
         {
-            X = x;
-            Y = y;
-            Z = z;
+            Position = position;
         }
 
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
+        public double X => Position.X;
+        public double Y => Position.Y;
+        public double Z => Position.Z;
+
+        internal DB.XYZ Position { get; }
 
         public static Point ByCoordinates(double x, double y, double z)
         {
-            return new Point(x, y, z);
-        }
-
-        internal static Point FromXyz(DB.XYZ point)
-        {
-            return new Point(point.X, point.Y, point.Z);
-        }
-
-        internal DB.XYZ ToXyz()
-        {
-            return new DB.XYZ(X, Y, Z);
+            return new Point(new DB.XYZ(x, y, z));
         }
     }
 
@@ -108,7 +98,7 @@ namespace Autodesk.DesignScript.Geometry
 
         public Point PointAtParameter(double param)
         {
-            return Point.FromXyz(Geometry.Evaluate(param, true));
+            return new Point(Geometry.Evaluate(param, true));
         }
 
         public abstract Vector NormalAtParameter(double param);
@@ -122,7 +112,7 @@ namespace Autodesk.DesignScript.Geometry
 
         public static Line ByStartPointEndPoint(Point startPoint, Point endPoint)
         {
-            return new Line(DB.Line.CreateBound(startPoint.ToXyz(), endPoint.ToXyz()));
+            return new Line(DB.Line.CreateBound(startPoint.Position, endPoint.Position));
         }
 
         /// <summary>
@@ -147,7 +137,7 @@ namespace Autodesk.DesignScript.Geometry
 
         public static Arc ByThreePoints(Point firstPoint, Point secondPoint, Point thirdPoint)
         {
-            return new Arc(DB.Arc.Create(firstPoint.ToXyz(), thirdPoint.ToXyz(), secondPoint.ToXyz()));
+            return new Arc(DB.Arc.Create(firstPoint.Position, thirdPoint.Position, secondPoint.Position));
         }
 
         /// <summary>

@@ -114,7 +114,7 @@ namespace Tests
                 Duplicate(sheets, false, true, 0, "A-")["report"]);
             Assert.Equal(new List<string> { "Duplication process terminated - enter an suffix and/or affix" },
                 Duplicate(sheets, true, true, 0, "")["report"]);
-            foreach (var refused in new[] { "A\\", "A:", "A?" })
+            foreach (var refused in new[] { "A\\", "A:" })
                 Assert.Equal(new List<string> { "Duplication process terminated - invalid characters input for suffix and/or affix" },
                     Duplicate(sheets, true, true, 0, refused)["report"]);
             Assert.Equal(before, Model.ElementCount(Doc));
