@@ -111,11 +111,11 @@ namespace Example
 
         private static string Describe(object item)
         {
-            var wrapped = item as Revit.Elements.Element;
+            var element = (item as Revit.Elements.Element)?.InternalElement ?? item;
             var curve = item as DSG.Curve;
-            var curveElement = (wrapped?.InternalElement ?? item) as CurveElement;
-            var sheet = (wrapped?.InternalElement ?? item) as ViewSheet;
-            var view = (wrapped?.InternalElement ?? item) as View;
+            var curveElement = element as CurveElement;
+            var sheet = element as ViewSheet;
+            var view = element as View;
             if (curve != null)
                 return curve.GetType().Name + " " + Describe(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z) +
                     " to " + Describe(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z);

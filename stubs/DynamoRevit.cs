@@ -94,11 +94,11 @@ namespace Revit.Elements
         {
             var document = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument;
             var start = curve.Geometry.GetEndPoint(0);
-            var direction = curve.Geometry.GetEndPoint(1).Subtract(start).Normalize();
-            var middle = curve.Geometry.Evaluate(0.5, true);
-            var normal = middle.Subtract(start).CrossProduct(curve.Geometry.GetEndPoint(1).Subtract(start));
+            var toEnd = curve.Geometry.GetEndPoint(1).Subtract(start);
+            var normal = curve.Geometry.Evaluate(0.5, true).Subtract(start).CrossProduct(toEnd);
             if (normal.GetLength() < 1e-9)
             {
+                var direction = toEnd.Normalize();
                 var up = Math.Abs(direction.Z) < 1 - 1e-9 ? new XYZ(0, 0, 1) : new XYZ(1, 0, 0);
                 normal = up.Subtract(direction.Multiply(up.DotProduct(direction)));
             }
