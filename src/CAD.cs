@@ -415,6 +415,7 @@ public class CAD
 		   ViewType.AreaPlan,
 		   ViewType.CeilingPlan,
 		   ViewType.Detail,
+		   ViewType.DraftingView,
 		   ViewType.Elevation,
 		   ViewType.EngineeringPlan,
 		   ViewType.FloorPlan,

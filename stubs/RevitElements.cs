@@ -295,17 +295,25 @@ namespace Autodesk.Revit.DB
         /// </summary>
         public static Viewport Create(Document document, ElementId viewSheetId, ElementId viewId, XYZ point)
         {
-            var viewports = document.Elements.OfType<Viewport>().ToList();
-            var view = (View)document.GetElement(viewId);
-            if (view.ViewType != ViewType.Legend && viewports.Any(v => v.ViewId.Equals(viewId)))
+            if (!CanAddViewToSheet(document, viewSheetId, viewId))
                 throw new ArgumentException("The view is already on a sheet.", nameof(viewId));
 
+            var viewports = document.Elements.OfType<Viewport>().ToList();
             var viewport = new Viewport(document, viewSheetId, viewId, point);
             foreach (var name in new[] { "Crop View", "Crop Region Visible", "Annotation Crop" })
                 viewport.ParametersMap[name] = new Parameter(0);
             var detailNumber = viewports.Count(v => v.OwnerViewId.Equals(viewSheetId)) + 1;
             viewport.Parameters[BuiltInParameter.VIEWPORT_DETAIL_NUMBER] = new Parameter(detailNumber.ToString());
             return viewport;
+        }
+
+        /// <summary>
+        /// False for a view other than a legend that is already on a sheet.
+        /// </summary>
+        public static bool CanAddViewToSheet(Document document, ElementId viewSheetId, ElementId viewId)
+        {
+            var view = (View)document.GetElement(viewId);
+            return view.ViewType == ViewType.Legend || !document.Elements.OfType<Viewport>().Any(v => v.ViewId.Equals(viewId));
         }
 
         public XYZ GetBoxCenter()

@@ -157,7 +157,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ViewsThatCannotTakeTheLinesAreRefused()
+        public void ViewsThatCannotTakeTheLinesAreRefusedAndDraftingViewsTakeDetailLines()
         {
             var drafting = Model.Build(_doc, () => View.Create(_doc, ViewType.DraftingView, "Details"));
             var draftingImport = NewImport(ElementId.InvalidElementId, drafting.Id);
@@ -170,6 +170,11 @@ namespace Tests
             Assert.Throws<ArgumentException>(() => CAD.DetailLinesFromCADLayers(import,
                 (Revit.Elements.Views.View)threeD.ToDSType(true), new List<string>(), new List<string>()));
             Assert.Equal(before, Model.ElementCount(_doc));
+
+            // The drafting import goes in as detail lines, as the refusal advises.
+            var detail = CAD.DetailLinesFromCADLayers(draftingImport, (Revit.Elements.Views.View)drafting.ToDSType(true),
+                new List<string> { "A-DOOR" }, new List<string>());
+            Assert.Equal(drafting.Id, Assert.Single(CurveElements(detail, "DetailLines", 0)).OwnerViewId);
         }
     }
 }

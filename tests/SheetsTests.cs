@@ -1,48 +1,44 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 using Revit.Elements;
 using Element = Autodesk.Revit.DB.Element;
-using RevitServices.Persistence;
 using Xunit;
 
 namespace Tests
 {
     public class SheetsTests
     {
-        // Sheets reads the document once, when the class is first used, so every test builds its
-        // model in this one document, with sheet numbers and view names of its own.
-        private static readonly Document Doc = Model.NewDocument();
-        private static readonly UIApplication UiApp = DocumentManager.Instance.CurrentUIApplication;
-        private static readonly Level Level = Model.Build(Doc, () => Level.Create(Doc, 0));
-        private static readonly FamilySymbol TitleBlock = Model.Build(Doc, () =>
-        {
-            FamilySymbol symbol;
-            Doc.LoadFamilySymbol("A1 Title Block.rfa", "A1", out symbol);
-            return symbol;
-        });
+        // Each test has a document of its own, as a user has who opens another project between runs.
+        private readonly Document _doc = Model.NewDocument();
+        private readonly Level _level;
+        private readonly FamilySymbol _titleBlock;
 
         public SheetsTests()
         {
-            DocumentManager.Instance.CurrentDBDocument = Doc;
-            DocumentManager.Instance.CurrentUIApplication = UiApp;
-        }
-
-        private static View NewView(ViewType viewType, string name)
-        {
-            return Model.Build(Doc, () => View.Create(Doc, viewType, name, viewType == ViewType.FloorPlan ? Level.Id : null));
-        }
-
-        private static ViewSheet NewSheet(string number, params View[] views)
-        {
-            return Model.Build(Doc, () =>
+            _level = Model.Build(_doc, () => Level.Create(_doc, 0));
+            _titleBlock = Model.Build(_doc, () =>
             {
-                var sheet = ViewSheet.Create(Doc, TitleBlock.Id);
+                FamilySymbol symbol;
+                _doc.LoadFamilySymbol("A1 Title Block.rfa", "A1", out symbol);
+                return symbol;
+            });
+        }
+
+        private View NewView(ViewType viewType, string name)
+        {
+            return Model.Build(_doc, () => View.Create(_doc, viewType, name, viewType == ViewType.FloorPlan ? _level.Id : null));
+        }
+
+        private ViewSheet NewSheet(string number, params View[] views)
+        {
+            return Model.Build(_doc, () =>
+            {
+                var sheet = ViewSheet.Create(_doc, _titleBlock.Id);
                 sheet.get_Parameter(BuiltInParameter.SHEET_NUMBER).Set(number);
                 sheet.get_Parameter(BuiltInParameter.SHEET_NAME).Set("Sheet " + number);
                 foreach (var view in views)
-                    Viewport.Create(Doc, sheet.Id, view.Id, new XYZ(1, 1, 0));
+                    Viewport.Create(_doc, sheet.Id, view.Id, new XYZ(1, 1, 0));
                 return sheet;
             });
         }
@@ -53,9 +49,9 @@ namespace Tests
             return Revit.Sheets.DuplicateSheets(inputs, run, duplicateWithViews, duplicateOption, "", prefix);
         }
 
-        private static List<Element> OnSheet(Element sheet)
+        private List<Element> OnSheet(Element sheet)
         {
-            return new FilteredElementCollector(Doc, sheet.Id).ToElements().ToList();
+            return new FilteredElementCollector(_doc, sheet.Id).ToElements().ToList();
         }
 
         private static List<View> ViewsOfOnlySheet(Dictionary<string, object> result)
@@ -70,10 +66,10 @@ namespace Tests
             var legend = NewView(ViewType.Legend, "Wall Legend");
             var schedule = NewView(ViewType.Schedule, "Door Schedule");
             var sheet = NewSheet("101", plan, legend);
-            Model.Build(Doc, () =>
+            Model.Build(_doc, () =>
             {
-                ScheduleSheetInstance.Create(Doc, sheet.Id, schedule.Id, new XYZ(2, 2, 0));
-                TextNote.Create(Doc, sheet.Id, new XYZ(0, 0, 0), "Issued for review", ElementId.InvalidElementId);
+                ScheduleSheetInstance.Create(_doc, sheet.Id, schedule.Id, new XYZ(2, 2, 0));
+                TextNote.Create(_doc, sheet.Id, new XYZ(0, 0, 0), "Issued for review", ElementId.InvalidElementId);
                 var viewport = OnSheet(sheet).OfType<Viewport>().First();
                 foreach (var crop in new[] { "Crop View", "Crop Region Visible", "Annotation Crop" })
                     viewport.ParametersMap[crop].Set(1);
@@ -108,7 +104,7 @@ namespace Tests
         public void ARunThatCannotStartMakesNothingAndSaysWhy()
         {
             var sheets = new[] { NewSheet("110", NewView(ViewType.FloorPlan, "Level 10")) };
-            var before = Model.ElementCount(Doc);
+            var before = Model.ElementCount(_doc);
 
             Assert.Equal(new List<string> { "Duplicate run not enabled. Canceling run!" },
                 Duplicate(sheets, false, true, 0, "A-")["report"]);
@@ -117,19 +113,25 @@ namespace Tests
             foreach (var refused in new[] { "A\\", "A:" })
                 Assert.Equal(new List<string> { "Duplication process terminated - invalid characters input for suffix and/or affix" },
                     Duplicate(sheets, true, true, 0, refused)["report"]);
-            Assert.Equal(before, Model.ElementCount(Doc));
+            Assert.Equal(before, Model.ElementCount(_doc));
         }
 
         [Fact]
-        public void ASheetWhoseNewNumberIsTakenIsSkippedAndViewsCanBeLeftOut()
+        public void SheetsThatCannotBeCopiedAreSkippedAndViewsCanBeLeftOut()
         {
             var taken = NewSheet("120", NewView(ViewType.FloorPlan, "Level 20"));
+            var bare = NewSheet("122");
+            Model.Build(_doc, () => _doc.Delete(OnSheet(bare).OfType<FamilyInstance>().Select(t => t.Id).ToList()));
             var free = NewSheet("121", NewView(ViewType.FloorPlan, "Level 21"));
             NewSheet("B-120");
 
-            var result = Duplicate(new[] { taken, free }, true, false, 0, "B-");
+            var result = Duplicate(new[] { taken, bare, free }, true, false, 0, "B-");
 
-            Assert.Equal(new List<string> { "Sheet B-120 exists in the document and cannot be duplicated" }, result["report"]);
+            Assert.Equal(new List<string>
+            {
+                "Sheet B-120 exists in the document and cannot be duplicated",
+                "Sheet 122 has no title block and cannot be duplicated"
+            }, result["report"]);
             var made = (ViewSheet)Assert.Single((List<Element>)result["Sheets"]);
             Assert.Equal("B-121", made.SheetNumber);
             Assert.Empty(OnSheet(made).OfType<Viewport>());
@@ -159,17 +161,20 @@ namespace Tests
         {
             var primary = NewView(ViewType.FloorPlan, "Level 40");
             var dependents = Enumerable.Range(0, 2)
-                .Select(i => Model.Build(Doc, () => (View)Doc.GetElement(primary.Duplicate(ViewDuplicateOption.AsDependent)))).ToArray();
-            var sheet = NewSheet("140", dependents);
+                .Select(i => Model.Build(_doc, () => (View)_doc.GetElement(primary.Duplicate(ViewDuplicateOption.AsDependent)))).ToArray();
+            // The primary is placed after its dependents.
+            var sheet = NewSheet("140", dependents.Append(primary).ToArray());
 
             var result = Duplicate(new[] { sheet }, true, true, 0, "C-");
 
+            Assert.Equal(new List<string> { "Duplication process successful" }, result["report"]);
             var views = ViewsOfOnlySheet(result);
-            var newPrimary = (View)Doc.GetElement(views[0].GetPrimaryViewId());
+            var newPrimary = (View)_doc.GetElement(views[0].GetPrimaryViewId());
             Assert.Equal("C-Level 40", newPrimary.ViewName);
             Assert.NotEqual(primary.Id, newPrimary.Id);
-            Assert.Equal(newPrimary.Id, views[1].GetPrimaryViewId());
-            Assert.Equal(dependents.Select(d => "C-" + d.ViewName), views.Select(v => v.ViewName));
+            Assert.Equal(new[] { newPrimary.Id, newPrimary.Id, ElementId.InvalidElementId }, views.Select(v => v.GetPrimaryViewId()));
+            Assert.Equal(newPrimary.Id, views[2].Id);
+            Assert.Equal(dependents.Select(d => "C-" + d.ViewName), views.Take(2).Select(v => v.ViewName));
         }
     }
 }

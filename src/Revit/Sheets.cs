@@ -14,7 +14,7 @@ namespace Revit
     public class Sheets
     {
         //DS API stuffs
-        private static readonly Autodesk.Revit.DB.Document Doc = DocumentManager.Instance.CurrentDBDocument;
+        private static Autodesk.Revit.DB.Document Doc => DocumentManager.Instance.CurrentDBDocument;
         private static readonly UIApplication Uiapp = DocumentManager.Instance.CurrentUIApplication;
         private static readonly Autodesk.Revit.ApplicationServices.Application App = Uiapp.Application;
         private static readonly Regex CleanExpression = new Regex("[][\\\\:{}|;<>?`~]");
@@ -269,6 +269,7 @@ namespace Revit
             // This list grows as views are created, so later sheets see names made earlier in the
             // run.
             var allViewNamesAndTypes = allViews.Select(v => new List<object> {v, v.ViewName, v.ViewType}).ToList();
+            var viewsBeforeRun = allViewNamesAndTypes.Select(vnt => vnt[0]).ToList();
 
             var report = new List<string>();
             var newSheetsAdded = new List<Element>();
@@ -284,8 +285,13 @@ namespace Revit
                 var unWrapSheet = Utils.UnwrapElement(sheet);
                 var getTitleBlocks = new FilteredElementCollector(Doc, new ElementId(sheet.Id))
                     .OfCategory(BuiltInCategory.OST_TitleBlocks).Cast<FamilyInstance>().ToList();
-                // The new sheet uses the first title block type found; a sheet without a title
-                // block throws here.
+                // A sheet without a title block is reported and skipped; otherwise the new sheet
+                // uses the first title block type found.
+                if (!getTitleBlocks.Any())
+                {
+                    report.Add("Sheet " + sheet.SheetNumber + " has no title block and cannot be duplicated");
+                    continue;
+                }
                 var getFirstTitleBlock = getTitleBlocks.First().Symbol;
                 var sheetNumber = sheet.SheetNumber;
                 var sheetName = unWrapSheet.get_Parameter(BuiltInParameter.SHEET_NAME).AsString();
@@ -330,9 +336,16 @@ namespace Revit
                         getView.ViewName, affix, suffix, newTitle, CleanExpression);
                     var viewHierarchy = GetViewHierarchyStatus(getView);
 
+                    // A primary whose new copy was made earlier in this run as the parent of its
+                    // dependents, and is on no sheet yet, is placed below instead of reported.
+                    var parentKey = $"{viewType} {CleanExpression.Replace(getView.ViewName, "")}";
+                    var unplacedNewParent = viewHierarchy == "Primary" && dependentViewDict.ContainsKey(parentKey) &&
+                        !viewsBeforeRun.Contains(dependentViewDict[parentKey]) &&
+                        Autodesk.Revit.DB.Viewport.CanAddViewToSheet(Doc, newSheet.Id, dependentViewDict[parentKey].Id);
+
                     // Name and type together decide a clash, since Revit allows the same name on
                     // views of different types.
-                    if (allViewNamesAndTypes.Any(vnt =>
+                    if (!unplacedNewParent && allViewNamesAndTypes.Any(vnt =>
                         vnt[1].Equals(newViewName) && vnt[2].Equals(viewType)))
                     {
                         report.Add("View: " + newViewName + ", on Sheet: " + newTitle +
