@@ -51,8 +51,8 @@ public class CAD
 		{
 			// A missing sketch-plane parameter or an invalid id throws here, and null is returned
 			// instead.
-			ElementId suppotPlaneID = importDWG.get_Parameter(p).AsElementId();
-			SketchPlane sketchP = SketchPlane.Create(doc, suppotPlaneID);
+			ElementId supportPlaneID = importDWG.get_Parameter(p).AsElementId();
+			SketchPlane sketchP = SketchPlane.Create(doc, supportPlaneID);
 			return sketchP;
 		}
 		catch
@@ -62,9 +62,9 @@ public class CAD
 
 	}
 
-	internal static object curveConversion(Document doc, ImportInstance importDWG, object crvObject, Dictionary<string, GraphicsStyle> lineStyleLibrary, View view, Boolean createtModelLines, Boolean createDetailLines, Boolean viewSpecific, string dk){
+	internal static object curveConversion(Document doc, ImportInstance importDWG, object crvObject, Dictionary<string, GraphicsStyle> lineStyleLibrary, View view, Boolean createModelLines, Boolean createDetailLines, Boolean viewSpecific, string dk){
 
-		if (createtModelLines)
+		if (createModelLines)
 		{
 			try
 			{
@@ -158,18 +158,18 @@ public class CAD
 		// lingStyle name proc
 
 		Int32 nLayers = layersToImport.Count;
-		Int32 nLineStypes = lineStyleMap == null ? 0 : lineStyleMap.Count;
+		Int32 nLineStyles = lineStyleMap == null ? 0 : lineStyleMap.Count;
 		// if styleMap is empty default to line style
 		if ((lineStyleMap == null) || (lineStyleMap.Count == 0))
 		{
 			// With no style map, every layer gets the "Lines" style.
 			lineStyleMap = Enumerable.Repeat("Lines", nLayers).ToList();
 		}
-		else if (nLineStypes < nLayers)
+		else if (nLineStyles < nLayers)
 		{
 			// Missing styles are padded with the last one given, so 3 layers with styles ["A"]
 			// become ["A","A","A"]; the padding is added to the caller's list itself.
-			Int32 lineStyleRep = nLayers - nLineStypes;
+			Int32 lineStyleRep = nLayers - nLineStyles;
 			List<string> lastDefault = Enumerable.Repeat(lineStyleMap[lineStyleMap.Count - 1], lineStyleRep).ToList();
 			lineStyleMap.AddRange(lastDefault);
 		}
@@ -196,8 +196,8 @@ public class CAD
 
 		// Each top-level geometry object is cast to GeometryInstance, and this cast sits outside
 		// any try block.
-		var geoasble = importDWG.get_Geometry(new Options());
-		var en = geoasble.GetEnumerator();
+		var geometryElement = importDWG.get_Geometry(new Options());
+		var en = geometryElement.GetEnumerator();
 		var crvListDict = new Dictionary<string, List<object>>();
 		var incompatibleGeo =new List<object>();
 
@@ -276,7 +276,7 @@ public class CAD
 	/// Keys, so index i of one matches index i of the other; the key selects the line style for
 	/// every curve in that group.
 	/// </summary>
-	internal static List<List<object>> curveProcessor(Document doc, ImportInstance importDWG, List<List<object>> crvListDict, Dictionary<string, GraphicsStyle> lineStyleLibrary, List<string> dictKeys, View view, Boolean createtModelLines, Boolean detailLines, Boolean viewSpecific)
+	internal static List<List<object>> curveProcessor(Document doc, ImportInstance importDWG, List<List<object>> crvListDict, Dictionary<string, GraphicsStyle> lineStyleLibrary, List<string> dictKeys, View view, Boolean createModelLines, Boolean detailLines, Boolean viewSpecific)
 	{
 
 		var incompatibleGeo = new List<object>();
@@ -303,7 +303,7 @@ public class CAD
 						for (var k = 0; k < crvs - 1; k++)
 						{
 							var lin = Line.CreateBound(polyCrvCoord[k], polyCrvCoord[k + 1]);
-							innerList.Add(curveConversion(doc, importDWG, lin, lineStyleLibrary, view, createtModelLines, detailLines, viewSpecific, key));
+							innerList.Add(curveConversion(doc, importDWG, lin, lineStyleLibrary, view, createModelLines, detailLines, viewSpecific, key));
 						}
 
 					}
@@ -315,13 +315,13 @@ public class CAD
 						var pls = htspline.ControlPoints.ToList();
 						// Every control point gets weight 1.0, so 5 control points give five
 						// weights of 1.0; this branch runs only when detail lines are requested.
-						var vec = Enumerable.Repeat(1.0, pls.Count).ToList();
-						var nurb = NurbSpline.Create(pls, vec);
-						innerList.Add(curveConversion(doc, importDWG, nurb, lineStyleLibrary, view, createtModelLines, detailLines, viewSpecific, key));
+						var weights = Enumerable.Repeat(1.0, pls.Count).ToList();
+						var nurb = NurbSpline.Create(pls, weights);
+						innerList.Add(curveConversion(doc, importDWG, nurb, lineStyleLibrary, view, createModelLines, detailLines, viewSpecific, key));
 					}
 					else
 					{
-						innerList.Add(curveConversion(doc, importDWG, crvListDict[i][j], lineStyleLibrary, view, createtModelLines, detailLines, viewSpecific, key));
+						innerList.Add(curveConversion(doc, importDWG, crvListDict[i][j], lineStyleLibrary, view, createModelLines, detailLines, viewSpecific, key));
 					}
 
 				}

@@ -157,7 +157,7 @@ namespace Revit
             return newView;
         }
 
-        private static void DuplicateSheetAnnotations(Revit.Elements.Element formView, Autodesk.Revit.DB.View unWrapFormView, Autodesk.Revit.DB.View toView)
+        private static void DuplicateSheetAnnotations(Revit.Elements.Element fromView, Autodesk.Revit.DB.View unWrapFromView, Autodesk.Revit.DB.View toView)
         {
             var copySheetAnnotations = new List<BuiltInCategory>
             {
@@ -170,12 +170,12 @@ namespace Revit
 
             var copyElementIds = new List<ElementId>();
             foreach (var category in copySheetAnnotations)
-                copyElementIds.AddRange(new FilteredElementCollector(Doc, new ElementId(formView.Id))
+                copyElementIds.AddRange(new FilteredElementCollector(Doc, new ElementId(fromView.Id))
                     .OfCategory(category).ToElementIds());
 
             // CopyElements is only called with a non-empty id list.
             if (copyElementIds.Any())
-                ElementTransformUtils.CopyElements(unWrapFormView, copyElementIds, toView,
+                ElementTransformUtils.CopyElements(unWrapFromView, copyElementIds, toView,
                     null, null);
         }
 
@@ -363,7 +363,7 @@ namespace Revit
                     else
                     {
                         // These types cannot be duplicated as dependents.
-                        var typesThatFormwork = new List<ViewType>
+                        var typesWithoutDependents = new List<ViewType>
                         {
                             ViewType.ThreeD,
                             ViewType.DraftingView,
@@ -376,7 +376,7 @@ namespace Revit
 
                         // Only an AsDependent request is downgraded; the flag below still uses the
                         // original request.
-                        if ((typesThatFormwork.Contains(viewType) || checkIfAssemblyView) && viewDuplicateConditional)
+                        if ((typesWithoutDependents.Contains(viewType) || checkIfAssemblyView) && viewDuplicateConditional)
                         {
                             overrideDuplicateOption = ViewDuplicateOption.WithDetailing;
                             report.Add("View: " + newViewName + ", on Sheet: " + newTitle +
