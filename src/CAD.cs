@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.DesignScript.Runtime;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using Autodesk.Revit.ApplicationServices;
 using DynamoServices;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
@@ -42,9 +40,6 @@ public class CAD
 	internal static SketchPlane supportPlaneFromCADImport(Document doc, ImportInstance importDWG)
 	{
 
-		UIApplication uiApp = new UIApplication(doc.Application);
-		Application app = uiApp.Application;
-
 		BuiltInParameter p = BuiltInParameter.IMPORT_SYMBOL_SKETCH_PLANE;
 
 		try
@@ -52,8 +47,7 @@ public class CAD
 			// A missing sketch-plane parameter or an invalid id throws here, and null is returned
 			// instead.
 			ElementId supportPlaneID = importDWG.get_Parameter(p).AsElementId();
-			SketchPlane sketchP = SketchPlane.Create(doc, supportPlaneID);
-			return sketchP;
+			return SketchPlane.Create(doc, supportPlaneID);
 		}
 		catch
 		{
@@ -90,7 +84,7 @@ public class CAD
 				var lin = doc.Create.NewModelCurve(crv, supportPlane);
 				// dk is always a layer key taken from layersToImport, and every such layer has an
 				// entry in lineStyleLibrary.
-				lin.LineStyle = (Element)lineStyleLibrary[dk];
+				lin.LineStyle = lineStyleLibrary[dk];
 				return Revit.Elements.ElementWrapper.ToDSType(lin, false);
 
 			}
@@ -102,7 +96,7 @@ public class CAD
 				var modelCurve = (CurveElement)modelLine.InternalElement;
 				var lin = doc.Create.NewModelCurve(crv, modelCurve.SketchPlane);
 
-				lin.LineStyle = (Element)lineStyleLibrary[dk];
+				lin.LineStyle = lineStyleLibrary[dk];
 
 				modelLine.Dispose();
 				return Revit.Elements.ElementWrapper.ToDSType(lin, false);
@@ -113,7 +107,7 @@ public class CAD
 		{
 			var crv = (Curve)crvObject;
 			DetailCurve lin = doc.Create.NewDetailCurve(view, crv);
-			lin.LineStyle = (Element)lineStyleLibrary[ dk];
+			lin.LineStyle = lineStyleLibrary[ dk];
 			return Revit.Elements.ElementWrapper.ToDSType(lin, false);
 		}
 		else
@@ -247,7 +241,7 @@ public class CAD
 							{
 								var edg = (Edge)edgesEn.Current;
 								
-								var gId = ((GeometryObject)edg).GraphicsStyleId;
+								var gId = edg.GraphicsStyleId;
 								var graphSt = (GraphicsStyle)doc.GetElement(gId);
 								
 								// filter by layer name

@@ -133,8 +133,7 @@ namespace RalraVel
             }
             else
             {
-                DSG.Curve crvInput = crv as DSG.Curve;
-                return crvInput;
+                return crv as DSG.Curve;
             }
         }
 
@@ -290,7 +289,7 @@ namespace RalraVel
                     {
                         CurveElement crv_i = crvList[i] as CurveElement;
 
-                        string crv_i_name = crv_i.LineStyle.Name as string;
+                        string crv_i_name = crv_i.LineStyle.Name;
 
                         if (crv_i_name == retainStyle)
                         {
@@ -446,11 +445,11 @@ namespace RalraVel
                     if (coincidence && vecNormalCoincidence && coincidentLength)
                     {
                         unflagged = false;
-                        crvOverlap_i.Add(crv_j_Input as object);
+                        crvOverlap_i.Add(crv_j_Input);
                     }
                     else
                     {
-                        crvClean_j.Add(crv_j_Input as object);
+                        crvClean_j.Add(crv_j_Input);
                     }
                 }
 

@@ -81,8 +81,7 @@ namespace Revit
                 dependentNoParentView;
 
             // The returned id is the new dependent; the caller names it.
-            ElementId newViewId = dependentNoParentView.Duplicate(ViewDuplicateOption.AsDependent);
-            return newViewId;
+            return dependentNoParentView.Duplicate(ViewDuplicateOption.AsDependent);
         }
 
         private static string GetViewHierarchyStatus(Autodesk.Revit.DB.View getView)
@@ -123,9 +122,8 @@ namespace Revit
                     var vplp = newViewPort.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER);
                     vplp.Set(cvld.AsString());
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string message = e.Message;
                 }
         }
 
