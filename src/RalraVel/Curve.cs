@@ -21,7 +21,7 @@ namespace RalraVel
             _deleteReport = "No duplicate Curve elements found";
         }
 
-        internal string GetReport
+        internal string Report
         {
             get { return _deleteReport; }
             set { _deleteReport = value; }
@@ -494,7 +494,7 @@ namespace RalraVel
                 List<object> removeDuplicateResult = cleanRevitDuplicates(crvListCleaned, crvOverlap, retainByLineStyles);
 
                 // update tool report
-                us.GetReport = noOverlaps ? us.GetReport : removeDuplicateResult[2].ToString() + " duplicate Revit curves found";
+                us.Report = noOverlaps ? us.Report : removeDuplicateResult[2].ToString() + " duplicate Revit curves found";
 
                 // update clean curve list. convert lists of Revit API curve elements to Revit element wrapper for dynamo
                 List<Revit.Elements.Element> revit_crvListCleaned = convertToRevitElements(removeDuplicateResult[0] as IEnumerable<object>);
@@ -522,7 +522,7 @@ namespace RalraVel
                     revit_crvListDuplicates = new List<List<Revit.Elements.Element>>();
 
                     // update to the delete curve report
-                    us.GetReport = deleteElem.Count.ToString() + " duplicate Revit Curve elements have been deleted from the document";
+                    us.Report = deleteElem.Count.ToString() + " duplicate Revit Curve elements have been deleted from the document";
                 }
 
                
@@ -534,7 +534,7 @@ namespace RalraVel
                 {
                     {"cleanedCurves", revit_crvListCleaned},
                     {"duplicateCurves", revit_crvListDuplicates},
-                    {"report", us.GetReport}
+                    {"report", us.Report}
                 };
             }
 
@@ -542,11 +542,11 @@ namespace RalraVel
             else
             {
                 // Dynamo curves are never deleted. Duplicates are only split out and counted.
-                List<object> removeDuplicateResult = cleanProtoDuplicates(crvListCleaned, crvOverlap, us.GetReport, noOverlaps);
+                List<object> removeDuplicateResult = cleanProtoDuplicates(crvListCleaned, crvOverlap, us.Report, noOverlaps);
 
 
                 // update tool report
-                us.GetReport = noOverlaps ? us.GetReport : removeDuplicateResult[2].ToString() + " duplicate Dynamo curves found";
+                us.Report = noOverlaps ? us.Report : removeDuplicateResult[2].ToString() + " duplicate Dynamo curves found";
                 
                 TransactionManager.Instance.TransactionTaskDone();
 
@@ -555,7 +555,7 @@ namespace RalraVel
                 {
                     {"cleanedCurves", removeDuplicateResult[0] },
                     {"duplicateCurves", removeDuplicateResult[1] },
-                    {"report", us.GetReport}
+                    {"report", us.Report}
                 };
             }
         }
