@@ -18,7 +18,7 @@ namespace Autodesk.Revit.ApplicationServices
         /// </summary>
         public Document NewProjectDocument(string templateFileName)
         {
-            return new Document(this);
+            return new Document();
         }
     }
 }
@@ -339,9 +339,8 @@ namespace Autodesk.Revit.DB
     {
         private int _lastId;
 
-        internal Document(ApplicationServices.Application application)
+        internal Document()
         {
-            Application = application;
             Create = new Creation.Document(this);
             // A new document comes with its categories, made as if in a transaction of its own.
             IsModifiable = true;
@@ -349,7 +348,6 @@ namespace Autodesk.Revit.DB
             IsModifiable = false;
         }
 
-        public ApplicationServices.Application Application { get; }
         public Creation.Document Create { get; }
         public Settings Settings { get; }
 
